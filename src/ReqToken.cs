@@ -121,10 +121,9 @@ namespace DllMediaMan
                             break;
                     }
                     
-                    // Both ticks are widened to long before subtracting. A tick counter that
-                    // wrapped since registration gives a negative age, so that token is kept
-                    // rather than dropped.
-                    if ((long)tCurTick - (long)reqToken.m_tRegTick > nTimeOut)
+                    // The unsigned difference of the ticks is the age, right across a wrap of
+                    // the tick counter.
+                    if (tCurTick - reqToken.m_tRegTick > nTimeOut)
                     {
                         m_lstToken.RemoveAt(i);
                         // Step back after removal so the element shifted into slot i is not
