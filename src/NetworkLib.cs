@@ -69,8 +69,8 @@ namespace NetworkLib
         }
 
         /// <summary>
-        /// Closes the connection; with bWait, returns only after the receive thread has ended, so it
-        /// must not be set from that thread.
+        /// Closes the connection; with bWait, returns only after the receive thread has ended, so a
+        /// call from that thread must pass false.
         /// </summary>
         protected void Close(bool bWait)
         {
