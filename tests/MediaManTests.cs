@@ -98,9 +98,9 @@ public class MediaManTests
         List<string> lstReceived = new List<string>();
         bool bClosed = false;
         ControlSession session = new ControlSession(STREAM_TYPE.HEAD, Guid.Empty, Guid.Empty,
-            ResObj => { lstReceived.Add("response"); return 0; },
-            EvtObj => { lstReceived.Add("event " + EvtObj.m_strData); return 0; },
-            MedObj => { lstReceived.Add("media " + MedObj.m_strData); return 0; });
+            ResObj => { lstReceived.Add("response"); return (int)RES_CODE.RES_SUCCESS; },
+            EvtObj => { lstReceived.Add("event " + EvtObj.m_strData); return (int)RES_CODE.RES_SUCCESS; },
+            MedObj => { lstReceived.Add("media " + MedObj.m_strData); return (int)RES_CODE.RES_SUCCESS; });
         session.SetSessionEvent((nErrCode, s) => { }, s => { Thread.Sleep(100); bClosed = true; });
         session.Connect("127.0.0.1", PortOf(gateway));
         StreamWriter writer = new StreamWriter(gateway.AcceptTcpClient().GetStream()) { AutoFlush = true };
